@@ -273,6 +273,34 @@ namespace MinerMonitorApp
     }
 
     /// <summary>
+    /// H8固件类型
+    /// </summary>
+    class belbevikMinerH8 : miner_type
+    {
+        /// <summary>
+        /// H8构造函数
+        /// </summary>
+        /// <param name="name"></param>
+        /// <param name="user"></param>
+        /// <param name="pwd"></param>
+        public belbevikMinerH8(string name, string user, string pwd) : base(name, user, pwd)
+        {
+        }
+
+        /// <summary>
+        /// H8参数: 公共参数与币种
+        /// </summary>
+        /// <param name="conf"></param>
+        /// <returns></returns>
+        public override Dictionary<string, string> set_parm(JObject conf)
+        {
+            base.set_parm(conf);
+            parm["_stu_coin"] = conf["_stu_coin"].ToString();
+            return parm;
+        }
+    }
+
+    /// <summary>
     /// 
     /// </summary>
     public class FirmwareController : ApiController

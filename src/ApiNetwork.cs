@@ -107,3 +107,65 @@ namespace MinerMonitorApp
         public List<IPInfo> data { get; set; }
     }
 }
+
+namespace MinerMonitorApp
+{
+    /// <summary>
+    /// ip初始化设置: the miners that reported their address (IpHub.Listen)
+    /// </summary>
+    public class IPSetterInitController : ApiController
+    {
+        private static List<MinerIP> miner_list = new List<MinerIP>();
+
+        /// <summary>
+        /// 放入初始化任务, once by IP
+        /// </summary>
+        public static void addIp(string ip, string mac, string aimIp, string aimNetmask, string aimGateway)
+        {
+            lock (miner_list)
+            {
+                if (!miner_list.Exists(x => x.IP == ip))
+                    miner_list.Add(new MinerIP { IP = ip, Mac = mac, Selected = true, AimIp = aimIp, AimNetmask = aimNetmask, AimGateway = aimGateway });
+            }
+        }
+
+        /// <summary>
+        /// GET: api/IPSetterInit
+        /// </summary>
+        /// <returns></returns>
+        [HttpGet]
+        public HttpResponseMessage Get()
+        {
+            lock (miner_list)
+                return HttpResponseJsonHelp.TransJSON(miner_list);
+        }
+
+        /// <summary>
+        /// POST: api/IPSetterInit, sets each miner's network
+        /// </summary>
+        /// <param name="obj"></param>
+        /// <returns></returns>
+        [HttpPost]
+        public HttpResponseMessage Post([FromBody]object obj)
+        {
+            var _post = JsonConvert.DeserializeObject<IPSetterInitController_PostJson>(obj.ToString());
+            foreach (MinerIP item in _post.data)
+            {
+                MinerIP minerIP = item;
+                MinerHelper.cgminer_api_set_network(ref minerIP);
+            }
+            return HttpResponseJsonHelp.TransJSON(_post.data);
+        }
+    }
+
+    /// <summary>
+    /// ip初始化设置post的json
+    /// </summary>
+    public class IPSetterInitController_PostJson
+    {
+        /// <summary>
+        /// 
+        /// </summary>
+        public List<MinerIP> data { get; set; }
+    }
+}

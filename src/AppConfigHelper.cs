@@ -1,4 +1,4 @@
-using GALRAROCommonLib;
+using STUCommonLib;
 using System.Configuration;
 using System.Web.UI;
 

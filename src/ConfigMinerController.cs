@@ -1,7 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using GALRAROCommonLib;
-using GALRAROCommonLib.Bean;
+using STUCommonLib;
+using STUCommonLib.Bean;
 using System;
 using System.Collections.Generic;
 using System.Linq;

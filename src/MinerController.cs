@@ -1,8 +1,8 @@
-using GALRAROCommonLib;
+using STUCommonLib;
 using System.Net.Http;
 using System.Web.Http;
 using Newtonsoft.Json;
-using GALRAROCommonLib.Bean;
+using STUCommonLib.Bean;
 
 namespace MinerMonitorApp
 {

@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
-using GALRAROCommonLib;
-using GALRAROCommonLib.Bean;
+using STUCommonLib;
+using STUCommonLib.Bean;
 using System.Collections.Generic;
 using System.Net.Http;
 using System.Web.Http;
