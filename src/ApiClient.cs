@@ -24,7 +24,7 @@ namespace MinerMonitorApp
             var _json = _post.data;
 
             // 按用户名和密码登录
-            var loginResult = NetworkHelper.GetHttpUrl_Time($"http://192.168.0.143:3001/login?user={_json.user}&pwd={_json.pwd}");
+            var loginResult = NetworkHelper.GetHttpUrl_Time($"http://{AppConfigHelper.GetAppSettingKey("loginServer")}/login?user={_json.user}&pwd={_json.pwd}");
             string postResult = "";
             if (_json.addr.Length > 0 && !loginResult.Trim(' ').Equals("404")) {
                 //phpcgi需要验证用户名和密码
@@ -32,7 +32,7 @@ namespace MinerMonitorApp
                 postResult = HttpRequestHelper.postJson($"http://{_json.addr}" + $"/cgi-bin/{loginResult}", new Dictionary<string, string>(), 3000, _cre, true);
             }
 
-            return HttpResponseJsonHelp.TransJSON("");
+            return HttpResponseJsonHelp.TransJSON(postResult);
         }
     }
 

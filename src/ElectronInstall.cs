@@ -52,7 +52,7 @@ namespace MinerMonitorApp
             FileInfo file = new FileInfo(filename);
 
             tips.Text = LanguageHelper.GetLangKey("tips_download_wait");
-            await DownloadFile("https://npm.taobao.org/mirrors/electron/8.0.3/electron-v8.0.3-win32-x64.zip", file);
+            await DownloadFile(AppConfigHelper.GetAppSettingKey("electronDownloadUrl"), file);
             tips.Text = LanguageHelper.GetLangKey("tips_download_over");
 
             if (File.Exists(filename))
