@@ -107,7 +107,9 @@ namespace Owin
                 case "ping":
                     return new { Response = "pong" };
                 case "abort":
-                    Connections.TryRemove(token, out connection);
+                    // Ends the connection's pending poll.
+                    if (Connections.TryRemove(token, out connection))
+                        connection.Messages.CompleteAdding();
                     return new { };
                 case "send":
                     string data = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd())["data"];
