@@ -13,7 +13,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 using System.Web;
 
 namespace MinerStandIn
@@ -46,7 +45,7 @@ namespace MinerStandIn
                 Serve("http://" + pair[0] + ":80/", AuthenticationSchemes.Basic, miner.Answer);
                 var listener = new TcpListener(IPAddress.Parse(pair[0]), 4028);
                 listener.Start();
-                Task.Run(() => { while (true) miner.Command(listener.AcceptTcpClient()); });
+                Loop(() => miner.Command(listener.AcceptTcpClient()));
             }
         }
 
@@ -55,23 +54,28 @@ namespace MinerStandIn
             var listener = new HttpListener { AuthenticationSchemes = schemes };
             listener.Prefixes.Add(prefix);
             listener.Start();
-            Task.Run(() =>
+            Loop(() =>
             {
-                while (true)
+                HttpListenerContext context = listener.GetContext();
+                new Thread(() =>
                 {
-                    HttpListenerContext context = listener.GetContext();
-                    Task.Run(() =>
+                    string body = answer(context);
+                    if (body != null)
                     {
-                        string body = answer(context);
-                        if (body != null)
-                        {
-                            byte[] data = Encoding.UTF8.GetBytes(body);
-                            context.Response.OutputStream.Write(data, 0, data.Length);
-                        }
-                        context.Response.Close();
-                    });
-                }
+                        byte[] data = Encoding.UTF8.GetBytes(body);
+                        context.Response.OutputStream.Write(data, 0, data.Length);
+                    }
+                    context.Response.Close();
+                }).Start();
             });
+        }
+
+        /// <summary>
+        /// Runs the step over and over on a thread of its own.
+        /// </summary>
+        private static void Loop(Action step)
+        {
+            new Thread(() => { while (true) step(); }) { IsBackground = true }.Start();
         }
 
         /// <summary>

@@ -10,6 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
+using System.Threading;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
@@ -37,7 +38,10 @@ namespace Microsoft.AspNet.SignalR
         {
             var message = JObject.FromObject(new { H = Hub, M = binder.Name, A = args });
             foreach (var connection in global::Owin.OwinExtensions.Connections.Values.Where(c => c.Hubs.Contains(Hub.ToLower())))
-                connection.Messages.Add(message);
+            {
+                connection.Messages.Enqueue(message);
+                connection.Signal.Release();
+            }
             result = Task.FromResult(0);
             return true;
         }
@@ -52,7 +56,8 @@ namespace Owin
         {
             public string[] Hubs;
             public long MessageId;
-            public BlockingCollection<JObject> Messages = new BlockingCollection<JObject>();
+            public ConcurrentQueue<JObject> Messages = new ConcurrentQueue<JObject>();
+            public SemaphoreSlim Signal = new SemaphoreSlim(0);
         }
 
         internal static readonly ConcurrentDictionary<string, Connection> Connections = new ConcurrentDictionary<string, Connection>();
@@ -67,7 +72,7 @@ namespace Owin
                     await next();
                     return;
                 }
-                object answer = await Task.Run(() => Answer(path.Substring("/signalr/".Length), context.Request));
+                object answer = await Answer(path.Substring("/signalr/".Length), context.Request);
                 byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(answer));
                 context.Response.ContentType = "application/json; charset=UTF-8";
                 context.Response.AppendHeader("Cache-Control", "no-cache");
@@ -75,7 +80,7 @@ namespace Owin
             });
         }
 
-        private static object Answer(string action, HttpListenerRequest request)
+        private static async Task<object> Answer(string action, HttpListenerRequest request)
         {
             string token = request.QueryString["connectionToken"];
             Connection connection = null;
@@ -109,7 +114,7 @@ namespace Owin
                 case "abort":
                     // Ends the connection's pending poll.
                     if (Connections.TryRemove(token, out connection))
-                        connection.Messages.CompleteAdding();
+                        connection.Signal.Release();
                     return new { };
                 case "send":
                     string data = HttpUtility.ParseQueryString(new StreamReader(request.InputStream).ReadToEnd())["data"];
@@ -118,13 +123,10 @@ namespace Owin
                     // poll and reconnect: wait for a message, then hand on all that are queued.
                     if (connection == null)
                         return new { C = "0", D = 1, M = new JObject[0] };
+                    await connection.Signal.WaitAsync(20000);
                     var messages = new System.Collections.Generic.List<JObject>();
-                    if (connection.Messages.TryTake(out JObject first, 20000))
-                    {
-                        messages.Add(first);
-                        while (connection.Messages.TryTake(out JObject more))
-                            messages.Add(more);
-                    }
+                    while (connection.Messages.TryDequeue(out JObject message))
+                        messages.Add(message);
                     return new { C = (connection.MessageId++).ToString(), M = messages };
             }
         }
