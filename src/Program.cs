@@ -20,9 +20,12 @@ namespace MinerMonitorApp
             {
                 // 如果引用lib目录下的dll文件，需要先加载
                 string dllName = "MinerMonitorApp.lib." + new AssemblyName(args.Name).Name + ".dll";
-                // A name with no matching embedded resource yields a null stream here.
+                // A name with no matching embedded resource (a satellite resource assembly, say)
+                // yields a null stream: it is left unresolved.
                 using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(dllName))
                 {
+                    if (stream == null)
+                        return null;
                     Byte[] assemblyData = new Byte[stream.Length];
                     stream.Read(assemblyData, 0, assemblyData.Length);
                     return Assembly.Load(assemblyData);

@@ -64,3 +64,22 @@ public class ConfigJobsTests
         return Http.PostAsync("api/Firmware", form).Result.Content.ReadAsStringAsync().Result;
     }
 }
+
+/// <summary>
+/// The pages that MainForm opens, served by Startup's static files.
+/// </summary>
+[Collection("program")]
+public class PagesTests
+{
+    [Theory]
+    [InlineData("index.html", "monitor.js")]
+    [InlineData("indexDevApp.html", "monitor.js")]
+    [InlineData("minerTestApp.html", "api/Eeprom")]
+    public void ThePageIsServed(string page, string script)
+    {
+        HttpResponseMessage response = Http.GetAsync("www/" + page).Result;
+        Assert.Equal("text/html", response.Content.Headers.ContentType.MediaType);
+        Assert.Contains(script, response.Content.ReadAsStringAsync().Result);
+        Assert.Equal(System.Net.HttpStatusCode.NotFound, Http.GetAsync("www/missing.html").Result.StatusCode);
+    }
+}
