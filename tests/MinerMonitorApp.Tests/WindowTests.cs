@@ -85,6 +85,23 @@ public class WindowTests
     {
         Assert.Equal("false", CheckUpdate(program.Dir));
     }
+
+    [Fact]
+    public void IpReportStartsTheToolOnlyWhenItIsThere()
+    {
+        Click(Window("BelbeVik-Monitor"), 105, 280);
+        Assert.Null(Window("MinerMonitorUpdate"));
+        Assert.False(program.Program.HasExited);
+
+        // Any program serves as the tool: the updater stand-in, which shows a window.
+        Directory.CreateDirectory(Path.Combine(program.Dir, "external"));
+        File.Copy(Path.Combine(program.Dir, "MinerMonitorUpdate.exe"), Path.Combine(program.Dir, "external", "ipreport_v1.2.exe"));
+        Click(Window("BelbeVik-Monitor"), 105, 280);
+        for (int i = 0; i < 20 && Window("MinerMonitorUpdate") == null; i++)
+            Thread.Sleep(500);
+        Assert.NotNull(Window("MinerMonitorUpdate"));
+        Run("pkill", "-f ipreport_v1.2.exe");
+    }
 }
 
 /// <summary>
