@@ -106,10 +106,7 @@ namespace MinerMonitorApp
         /// </summary>
         public List<IPInfo> data { get; set; }
     }
-}
 
-namespace MinerMonitorApp
-{
     /// <summary>
     /// ip初始化设置: the miners that reported their address (IpHub.Listen)
     /// </summary>

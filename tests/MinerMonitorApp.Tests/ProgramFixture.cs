@@ -91,6 +91,7 @@ public class ProgramFixture : IDisposable
         if (!Program.HasExited)
             Program.Kill();
         Program.WaitForExit();
+        Directory.Delete(Dir, true);
     }
 }
 
