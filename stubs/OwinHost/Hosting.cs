@@ -4,6 +4,7 @@ using Owin;
 using System;
 using System.Collections.Generic;
 using System.Net;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Microsoft.Owin.Hosting
@@ -21,6 +22,9 @@ namespace Microsoft.Owin.Hosting
             object startup = Activator.CreateInstance(typeof(TStartup));
             typeof(TStartup).GetMethod("Configuration").Invoke(startup, new object[] { app });
 
+            // Controllers wait on the network synchronously, one pool thread a request: keep
+            // enough threads ready that a few slow requests do not hold up the rest.
+            ThreadPool.SetMinThreads(64, 64);
             var listener = new HttpListener();
             foreach (string url in options.Urls)
                 listener.Prefixes.Add(url.EndsWith("/") ? url : url + "/");
