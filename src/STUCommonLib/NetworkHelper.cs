@@ -30,7 +30,8 @@ namespace STUCommonLib
                 if (ex.Status == WebExceptionStatus.Timeout)
                     return "timeout";
                 if (ex.Response is HttpWebResponse error)
-                    return ((int)error.StatusCode).ToString();
+                    using (error)
+                        return ((int)error.StatusCode).ToString();
                 return "";
             }
         }

@@ -31,6 +31,9 @@ namespace MinerStandIn
         /// </summary>
         public static void Start(string[] args)
         {
+            // The listeners finish their requests on pool threads: keep enough of them ready
+            // when the host process has many of its own waiting.
+            ThreadPool.SetMinThreads(64, 64);
             string[] account = args[0].Split(':');
             for (int i = 1; i < args.Length; i++)
             {

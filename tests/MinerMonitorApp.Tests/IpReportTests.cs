@@ -131,8 +131,7 @@ public class IpReportTests
     {
         string miner = "{\"IP\":\"127.0.0.3\",\"Mac\":\"AA:BB:CC:DD:00:03\",\"AimIp\":\"127.0.0.30\",\"AimNetmask\":\"255.0.0.0\",\"AimGateway\":\"127.0.0.1\",\"AimDnsServer\":\"127.0.0.1\"}";
         Assert.Equal("OK", (string)JArray.Parse(Post("api/IPSetterInit", "{\"data\":[" + miner + "]}"))[0]["Status"]);
-        var client = new WebClient { Credentials = new NetworkCredential("root", "root") };
-        var info = JObject.Parse(client.DownloadString("http://127.0.0.3/cgi-bin/get_system_info.cgi"));
+        var info = JObject.Parse(MinerCgi("127.0.0.3", "get_system_info.cgi"));
         Assert.Equal("127.0.0.30", (string)info["ipaddress"]);
         Assert.Equal("255.0.0.0", (string)info["_stu_conf_netmask"]);
     }

@@ -1,5 +1,4 @@
 using Newtonsoft.Json.Linq;
-using System.Net;
 using System.Threading;
 using Xunit;
 using static ProgramFixture;
@@ -17,8 +16,7 @@ public class MinerJobsTests
 
     private static JObject MinerConf(string ip)
     {
-        var client = new WebClient { Credentials = new NetworkCredential("root", "root") };
-        return JObject.Parse(client.DownloadString("http://" + ip + "/cgi-bin/get_miner_conf.cgi"));
+        return JObject.Parse(MinerCgi(ip, "get_miner_conf.cgi"));
     }
 
     private static string Miner(string ip, string status = "Success")

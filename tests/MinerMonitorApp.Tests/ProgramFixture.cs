@@ -76,6 +76,15 @@ public class ProgramFixture : IDisposable
         return output;
     }
 
+    /// <summary>
+    /// A CGI of a miner stand-in, asked with the miners' login.
+    /// </summary>
+    public static string MinerCgi(string ip, string cgi)
+    {
+        using (var client = new System.Net.WebClient { Credentials = new System.Net.NetworkCredential("root", "root") })
+            return client.DownloadString("http://" + ip + "/cgi-bin/" + cgi);
+    }
+
     public static string Get(string path)
     {
         return Http.GetStringAsync(path).Result;
