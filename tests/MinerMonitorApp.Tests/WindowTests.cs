@@ -64,9 +64,9 @@ public class WindowTests
     /// <summary>
     /// Help > 检查更新 in the program's window; answers the customerUse that the updater got.
     /// </summary>
-    public static string CheckUpdate(string dir)
+    public static string CheckUpdate(ProgramFixture program)
     {
-        string config = Path.Combine(dir, "MinerMonitorUpdate.exe.config");
+        string config = Path.Combine(program.Dir, "MinerMonitorUpdate.exe.config");
         File.WriteAllText(config, File.ReadAllText(config).Replace("\"false\"", "\"unset\""));
         string window = Window("BelbeVik-Monitor");
         Click(window, 94, 14);
@@ -74,7 +74,7 @@ public class WindowTests
         for (int i = 0; i < 20 && Window("MinerMonitorUpdate") == null; i++)
             Thread.Sleep(500);
         Assert.NotNull(Window("MinerMonitorUpdate"));
-        Run("pkill", "-f MinerMonitorUpdate.exe");
+        Run("pkill", "-P " + program.Program.Id);
         return System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(
             new System.Configuration.ExeConfigurationFileMap { ExeConfigFilename = config },
             System.Configuration.ConfigurationUserLevel.None).AppSettings.Settings["customerUse"].Value;
@@ -83,7 +83,7 @@ public class WindowTests
     [Fact]
     public void CheckUpdateWritesCustomerUseAndStartsTheUpdater()
     {
-        Assert.Equal("false", CheckUpdate(program.Dir));
+        Assert.Equal("false", CheckUpdate(program));
     }
 
     [Fact]
@@ -100,7 +100,7 @@ public class WindowTests
         for (int i = 0; i < 20 && Window("MinerMonitorUpdate") == null; i++)
             Thread.Sleep(500);
         Assert.NotNull(Window("MinerMonitorUpdate"));
-        Run("pkill", "-f ipreport_v1.2.exe");
+        Run("pkill", "-P " + program.Program.Id);
     }
 }
 
@@ -118,7 +118,7 @@ public class OtherStartTests
     public void CheckUpdateGivesTheDevViewStudevAdmin()
     {
         using (var program = new ProgramFixture(dir => Setting(Path.Combine(dir, "MinerMonitorApp.exe.config"), "appView", "indexDevApp"), null))
-            Assert.Equal("studev_admin", WindowTests.CheckUpdate(program.Dir));
+            Assert.Equal("studev_admin", WindowTests.CheckUpdate(program));
     }
 
     [Fact]
