@@ -3,6 +3,7 @@ using STUCommonLib;
 using System.Collections.Generic;
 using System.Net;
 using System.Net.Http;
+using System.Net.Sockets;
 using System.Web.Http;
 
 namespace MinerMonitorApp
@@ -26,10 +27,10 @@ namespace MinerMonitorApp
             // 按用户名和密码登录
             var loginResult = NetworkHelper.GetHttpUrl_Time($"http://{AppConfigHelper.GetAppSettingKey("loginServer")}/login?user={_json.user}&pwd={_json.pwd}");
             string postResult = "";
-            if (_json.addr.Length > 0 && !loginResult.Trim(' ').Equals("404")) {
+            if (IPAddress.TryParse(_json.addr, out IPAddress minerAddress) && minerAddress.AddressFamily == AddressFamily.InterNetwork && !loginResult.Trim(' ').Equals("404")) {
                 //phpcgi需要验证用户名和密码
                 NetworkCredential _cre = new NetworkCredential(Const.Miner_User, Const.Miner_Password);
-                postResult = HttpRequestHelper.postJson($"http://{_json.addr}" + $"/cgi-bin/{loginResult}", new Dictionary<string, string>(), 3000, _cre, true);
+                postResult = HttpRequestHelper.postJson($"http://{minerAddress}" + $"/cgi-bin/{loginResult}", new Dictionary<string, string>(), 3000, _cre, true);
             }
 
             return HttpResponseJsonHelp.TransJSON(postResult);

@@ -20,6 +20,7 @@ public class RemoteAndEepromTests
         Assert.StartsWith("{\"pools\":", Remote("127.0.0.3", "admin", "secret"));
         Assert.Equal("", Remote("127.0.0.2", "admin", "wrong"));
         Assert.Equal("", Remote("", "admin", "secret"));
+        Assert.Equal("", Remote("127.0.0.2:80", "admin", "secret"));
     }
 
     [Fact]
