@@ -129,12 +129,13 @@ namespace MinerMonitorApp
                     string httpRecvS = NetworkHelper.GetHttpUrl_Time("http://" + ip + "/cgi-bin/get_system_info.cgi", nc, searchTimeout);
                     // The searchTimeout app setting overrides the 1000 ms default. A missing or
                     // invalid setting leaves searchTimeout at 0, because TryParse writes 0 on
-                    // failure. A timeout marks the miner Lost, but the method then still carries
-                    // on and queries cgminer.
+                    // failure. A timeout or an empty reply marks the miner Lost and ends the
+                    // query there.
                     if (httpRecvS.Equals("timeout") || (httpRecvS.Equals("") && httpRecvS.Length <= 0))
                     {
                         retMiner = miner;
                         retMiner.Status = Const.Miner_Status_Lost;
+                        return retMiner;
                     }
                     system_info = new MinerSystemInfo();
                     // Some endpoints answer {"success":false...}, for example on a login
@@ -356,19 +357,17 @@ namespace MinerMonitorApp
                     Match fan_Num = new Regex("\"Fan Num\":(.*?),").Match(ver_recvStr);
                     Match fanSpeed_Match = new Regex("\"Fan1\":(.*?),").Match(ver_recvStr);
                     Match fanSpeed2_Match = new Regex("\"Fan2\":(.*?),").Match(ver_recvStr);
-                    // fan_Num is a Match, not a string, so this comparison is always true. A
-                    // missing field produces an empty string here, not Miner_Unknown.
-                    if (!fan_Num.Equals(""))
+                    if (!fan_Num.Groups[1].ToString().Equals(""))
                         miner.FanNum = fan_Num.Groups[1].ToString().Replace("\"", "");
                     else
                         miner.FanNum = Const.Miner_Unknown;
 
-                    if (!fanSpeed_Match.Equals(""))
+                    if (!fanSpeed_Match.Groups[1].ToString().Equals(""))
                         miner.FanSpeed = fanSpeed_Match.Groups[1].ToString().Replace("\"", "");
                     else
                         miner.FanSpeed = Const.Miner_Unknown;
 
-                    if (!fanSpeed2_Match.Equals(""))
+                    if (!fanSpeed2_Match.Groups[1].ToString().Equals(""))
                         miner.FanSpeed2 = fanSpeed2_Match.Groups[1].ToString().Replace("\"", "");
                     else
                         miner.FanSpeed2 = Const.Miner_Unknown;
@@ -962,6 +961,7 @@ namespace MinerMonitorApp
                 string httpRecvS = NetworkHelper.GetHttpUrl_Time("http://" + ip + "/cgi-bin/get_system_info.cgi", nc, searchTimeout);
                 if (httpRecvS.Equals("timeout") || (httpRecvS.Equals("") && httpRecvS.Length <= 0))
                 {
+                    retEprom = new EepromInfo { miner = new MinerStatus() };
                     retEprom.miner.Status = Const.Miner_Status_Lost;
                     return retEprom;
                 }
@@ -976,10 +976,13 @@ namespace MinerMonitorApp
 
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
-
+                if (retEprom == null)
+                    retEprom = new EepromInfo();
+                retEprom.Status = Const.Miner_Status_Failed;
+                Log.getInstance().write("cgminer_api_get_eeproninfo_testing Error : " + ip, "all");
+                Log.getInstance().write(ex.Message, "all");
             }
             return retEprom;
         }
@@ -1321,6 +1324,7 @@ namespace MinerMonitorApp
             catch (Exception e)
             {
                 recvStr = "";
+                socket?.Close();
                 return "Error";
             }
             return recvStr;

@@ -44,9 +44,9 @@ public class MinerJobsTests
     }
 
     [Fact]
-    public void StatusOfAnAddressWithoutAMinerIsFailed()
+    public void StatusOfAnAddressWithoutAMinerIsLost()
     {
-        Assert.Equal("Failed", (string)Status("127.0.0.9")["Status"]);
+        Assert.Equal("Lost", (string)Status("127.0.0.9")["Status"]);
     }
 
     [Fact]
