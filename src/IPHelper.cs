@@ -18,7 +18,7 @@ namespace MinerMonitorApp
                 IPAddress address = ipAddress.Where(item => item.ToString().StartsWith(_gateway)).FirstOrDefault();
                 return address == null ? "127.0.0.1" : address.ToString();
             }
-            return ipAddress.FirstOrDefault().ToString();
+            return ipAddress.FirstOrDefault()?.ToString() ?? "127.0.0.1";
         }
 
         /// <summary>
@@ -56,7 +56,8 @@ namespace MinerMonitorApp
             {
                 Ping pingSender = new Ping();
                 PingReply respanse = pingSender.Send(strIP, 1000);
-                return true;
+                pingSender.Dispose();
+                return respanse.Status == IPStatus.Success;
             }
             catch
             {
