@@ -331,7 +331,7 @@ namespace MinerMonitorApp
         [HttpGet]
         public HttpResponseMessage Get()
         {
-            firmwareJson = JsonHelper.ReadJson<FirmwareListConfig>(firmFullname);
+            firmwareJson = JsonHelper.ReadJson<FirmwareListConfig>(firmFullname) ?? firmwareJson;
 
             return HttpResponseJsonHelp.TransJSON(firmwareJson);
         }

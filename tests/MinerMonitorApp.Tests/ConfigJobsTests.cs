@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using System.IO;
 using System.Net.Http;
 using System.Text;
 using Xunit;
@@ -10,6 +11,13 @@ using static ProgramFixture;
 [Collection("program")]
 public class ConfigJobsTests
 {
+    private readonly ProgramFixture program;
+
+    public ConfigJobsTests(ProgramFixture program)
+    {
+        this.program = program;
+    }
+
     [Fact]
     public void IpRangesRoundTripThroughTheConfXml()
     {
@@ -44,6 +52,8 @@ public class ConfigJobsTests
     [Fact]
     public void FirmwareFilesAreUploadedListedAndRemoved()
     {
+        File.Delete(Path.Combine(program.Dir, "firmware", "firmlist.json"));
+        Assert.NotNull(JObject.Parse(Get("api/Firmware"))["list"]);
         Assert.Equal("\"success\"", Upload("Label38_Ant-bch-v3.0.22.upgrade", "Label43_Dcr-v3.0.3.upgrade"));
         var list = JObject.Parse(Get("api/Firmware"))["list"];
         Assert.Contains(list, f => (string)f["filename"] == "Label38_Ant-bch-v3.0.22.upgrade" && (string)f["type"] == "Ant-bch-v3.0.22.upgrade");
