@@ -58,7 +58,18 @@ namespace MinerMonitorApp
             IPEndPoint localEP = new IPEndPoint(IPAddress.Any, 14235);
             this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
             this.socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReuseAddress, true);
-            this.socket.Bind(localEP);
+            try
+            {
+                this.socket.Bind(localEP);
+            }
+            catch (Exception e)
+            {
+                // Another program holds the port: the socket is released and this listener ends;
+                // Close and Listen try again.
+                STUCommonLib.Log.getInstance(null, "log").write(e.ToString(), "all");
+                this.socket.Close();
+                return;
+            }
             while (this.thread_run)
             {
                 try

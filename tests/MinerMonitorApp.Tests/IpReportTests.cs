@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using Xunit;
 using static ProgramFixture;
 
@@ -109,6 +110,18 @@ public class IpReportTests
             client.Hub.Invoke("Listen").Wait();
             client.Hub.Invoke("Close").Wait();
             Assert.Null(Report("127.0.0.6,AA:BB:CC:DD:EE:06"));
+            client.Hub.Invoke("Listen").Wait();
+            Assert.Equal("AA:BB:CC:DD:EE:06", Report("127.0.0.6,AA:BB:CC:DD:EE:06"));
+
+            // A Listen while another program holds the port listens to nothing; the next one does.
+            client.Hub.Invoke("Close").Wait();
+            using (var holder = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp) { ExclusiveAddressUse = true })
+            {
+                holder.Bind(new IPEndPoint(IPAddress.Any, 14235));
+                client.Hub.Invoke("Listen").Wait();
+                Thread.Sleep(1000);
+            }
+            client.Hub.Invoke("Close").Wait();
             client.Hub.Invoke("Listen").Wait();
             Assert.Equal("AA:BB:CC:DD:EE:06", Report("127.0.0.6,AA:BB:CC:DD:EE:06"));
         }
