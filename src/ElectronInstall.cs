@@ -110,7 +110,7 @@ namespace MinerMonitorApp
                         while ((length = await stream.ReadAsync(buffer, 0, buffer.Length)) != 0)
                         {
                             readLength += length;
-                            percent = float.Parse((readLength / (double?)totalLength * 100).ToString());
+                            percent = float.Parse((readLength / (double?)totalLength * 100 ?? 0).ToString());
                             fileStream.Write(buffer, 0, length);
 
                             label2.Text = Math.Round((double)percent, 2).ToString() + " %";
@@ -122,6 +122,13 @@ namespace MinerMonitorApp
             }
             catch (Exception)
             {
+                file.Delete();
+                throw;
+            }
+            finally
+            {
+                response.Dispose();
+                httpClient.Dispose();
             }
         }
 

@@ -121,8 +121,10 @@ public class OtherStartTests
             Assert.Equal("studev_admin", WindowTests.CheckUpdate(program));
     }
 
-    [Fact]
-    public void InstallDownloadsUnpacksAndInstallsTheDesktopApp()
+    /// <summary>
+    /// A server on 127.0.0.1:3099 that answers one request with a zip of the desktop runtime.
+    /// </summary>
+    private static HttpListener ServeRuntimeZip()
     {
         var zip = new MemoryStream();
         using (var archive = new ZipArchive(zip, ZipArchiveMode.Create, true))
@@ -141,12 +143,20 @@ public class OtherStartTests
             context.Response.OutputStream.Write(zip.ToArray(), 0, (int)zip.Length);
             context.Response.Close();
         }, null);
+        return server;
+    }
 
-        using (var program = new ProgramFixture(dir =>
-        {
-            Setting(Path.Combine(dir, "MinerMonitorApp.exe.config"), "install", "false");
-            Setting(Path.Combine(dir, "MinerMonitorApp.exe.config"), "electronDownloadUrl", "http://127.0.0.1:3099/electron.zip");
-        }, "Monitor Install"))
+    private static void InstallSettings(string dir)
+    {
+        Setting(Path.Combine(dir, "MinerMonitorApp.exe.config"), "install", "false");
+        Setting(Path.Combine(dir, "MinerMonitorApp.exe.config"), "electronDownloadUrl", "http://127.0.0.1:3099/electron.zip");
+    }
+
+    [Fact]
+    public void InstallDownloadsUnpacksAndInstallsTheDesktopApp()
+    {
+        using (ServeRuntimeZip())
+        using (var program = new ProgramFixture(InstallSettings, "Monitor Install"))
         {
             Click(Window("Monitor Install"), 288, 171);
             string app = Path.Combine(program.Dir, "stu-monitor-winapp");
@@ -162,6 +172,22 @@ public class OtherStartTests
             Click(Window("Monitor Install"), 288, 171);
             Assert.True(program.Program.WaitForExit(10000));
         }
-        server.Stop();
+    }
+
+    [Fact]
+    public void InstallUnpacksNothingAndLeavesNoZipWhenTheDownloadCannotBeWritten()
+    {
+        using (ServeRuntimeZip())
+        using (var program = new ProgramFixture(dir =>
+        {
+            InstallSettings(dir);
+            Run("ln", "-s /dev/full " + Path.Combine(dir, "electron-v8.0.3-win.zip"));
+        }, "Monitor Install"))
+        {
+            Click(Window("Monitor Install"), 288, 171);
+            Thread.Sleep(3000);
+            Assert.False(File.Exists(Path.Combine(program.Dir, "electron-v8.0.3-win.zip")));
+            Assert.False(Directory.Exists(Path.Combine(program.Dir, "stu-monitor-winapp")));
+        }
     }
 }
