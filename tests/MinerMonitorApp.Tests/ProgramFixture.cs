@@ -36,6 +36,8 @@ public class ProgramFixture : IDisposable
         edit?.Invoke(Dir);
         var start = new ProcessStartInfo("mono", "MinerMonitorApp.exe") { WorkingDirectory = Dir, UseShellExecute = false };
         start.EnvironmentVariables["MONO_IOMAP"] = "all";
+        // zh-CN: the runtime then asks for satellite resource assemblies that are not there.
+        start.EnvironmentVariables["LANG"] = "zh_CN.UTF-8";
         Program = Process.Start(start);
         for (int i = 0; i < 60 && Window(waitForWindow ?? "BelbeVik-Monitor") == null; i++)
             Thread.Sleep(500);
