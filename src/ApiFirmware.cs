@@ -311,6 +311,9 @@ namespace MinerMonitorApp
 
         private static string firmFullname = uploadPath + "firmlist.json";
 
+        // Requests run at the same time: the list and its file change under this lock.
+        private static readonly object firmwareLock = new object();
+
         static FirmwareController()
         {
             firmwareJson = JsonHelper.ReadJson<FirmwareListConfig>(firmFullname);
@@ -331,9 +334,12 @@ namespace MinerMonitorApp
         [HttpGet]
         public HttpResponseMessage Get()
         {
-            firmwareJson = JsonHelper.ReadJson<FirmwareListConfig>(firmFullname) ?? firmwareJson;
+            lock (firmwareLock)
+            {
+                firmwareJson = JsonHelper.ReadJson<FirmwareListConfig>(firmFullname) ?? firmwareJson;
 
-            return HttpResponseJsonHelp.TransJSON(firmwareJson);
+                return HttpResponseJsonHelp.TransJSON(firmwareJson);
+            }
         }
 
         /// <summary>
@@ -373,15 +379,20 @@ namespace MinerMonitorApp
                             _type = new string[] { "", "" };
 
                         //保存至固件列表中
-                        if (!firmjson.list.Exists(x => x.filename == filename))
+                        lock (firmwareLock)
                         {
-                            firmjson.list.Add(new FirmwareFieldConfig()
+                            // a Get during the upload may have read the list anew
+                            firmjson = firmwareJson;
+                            if (!firmjson.list.Exists(x => x.filename == filename))
                             {
-                                filename = filename,
-                                type = _type[1]
-                            });
-                            JsonHelper.WriteJson(firmFullname, firmjson);
-                            firmwareJson = firmjson;
+                                firmjson.list.Add(new FirmwareFieldConfig()
+                                {
+                                    filename = filename,
+                                    type = _type[1]
+                                });
+                                JsonHelper.WriteJson(firmFullname, firmjson);
+                                firmwareJson = firmjson;
+                            }
                         }
 
                     }
@@ -403,18 +414,21 @@ namespace MinerMonitorApp
         [HttpDelete]
         public string Delete(string name)
         {
-            var firmjson = firmwareJson; //FirmwareListConfig
-            var field = firmjson.list.SingleOrDefault(x => x.filename == name);
-            if (field != null)
+            lock (firmwareLock)
             {
-                firmjson.list.Remove(field);
-                JsonHelper.WriteJson(firmFullname, firmjson);
-                firmwareJson = firmjson;
+                var firmjson = firmwareJson; //FirmwareListConfig
+                var field = firmjson.list.SingleOrDefault(x => x.filename == name);
+                if (field != null)
+                {
+                    firmjson.list.Remove(field);
+                    JsonHelper.WriteJson(firmFullname, firmjson);
+                    firmwareJson = firmjson;
 
-                return "success";
+                    return "success";
+                }
+
+                return "fail";
             }
-
-            return "fail";
         }
     }
 }
