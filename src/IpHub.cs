@@ -10,14 +10,20 @@ namespace MinerMonitorApp
     {
         private static IPListenHelper iplisten = null;
 
+        // Listen and Close of different hub instances share iplisten.
+        private static readonly object iplistenLock = new object();
+
         /// <summary>
         /// 
         /// </summary>
         public IpHub() : base()
         {
-            if (iplisten == null)
+            lock (iplistenLock)
             {
-                iplisten = new IPListenHelper();
+                if (iplisten == null)
+                {
+                    iplisten = new IPListenHelper();
+                }
             }
         }
 
@@ -26,11 +32,19 @@ namespace MinerMonitorApp
         /// </summary>
         public void Listen()
         {
-            iplisten.Run((ip, mac) => {
-                // 放入初始化任务中
-                IPSetterInitController.addIp(ip, mac, "", "", "");
-                Clients.All.broadcastMessage(ip, mac);
-            });
+            lock (iplistenLock)
+            {
+                // A Close since this instance was made has dropped the listener.
+                if (iplisten == null)
+                {
+                    iplisten = new IPListenHelper();
+                }
+                iplisten.Run((ip, mac) => {
+                    // 放入初始化任务中
+                    IPSetterInitController.addIp(ip, mac, "", "", "");
+                    Clients.All.broadcastMessage(ip, mac);
+                });
+            }
         }
 
         /// <summary>
@@ -38,10 +52,13 @@ namespace MinerMonitorApp
         /// </summary>
         public void Close()
         {
-            if (iplisten != null)
+            lock (iplistenLock)
             {
-                iplisten.Stop();
-                iplisten = null;
+                if (iplisten != null)
+                {
+                    iplisten.Stop();
+                    iplisten = null;
+                }
             }
         }
 
