@@ -30,6 +30,7 @@ namespace MinerMonitorApp
                 this.callbackFunc = func;
                 Thread t = new Thread(this.ThreadMain);
                 t.IsBackground = true;
+                this.thread_run = true;
                 t.Start();
                 this.is_detect = true;
             }
@@ -49,35 +50,34 @@ namespace MinerMonitorApp
         }
         private void ThreadMain()
         {
-            this.thread_run = true;
-
             String IP="";
             String MAC="";
             // Devices broadcast to UDP port 14235; ReuseAddress lets other sockets bind the same
             // port.
             IPEndPoint localEP = new IPEndPoint(IPAddress.Any, 14235);
-            this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            this.socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReuseAddress, true);
+            Socket socket = this.socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            socket.SetSocketOption(SocketOptionLevel.Socket,SocketOptionName.ReuseAddress, true);
             try
             {
-                this.socket.Bind(localEP);
+                socket.Bind(localEP);
             }
             catch (Exception e)
             {
                 // Another program holds the port: the socket is released and this listener ends;
                 // Close and Listen try again.
                 STUCommonLib.Log.getInstance(null, "log").write(e.ToString(), "all");
-                this.socket.Close();
+                socket.Close();
                 return;
             }
-            while (this.thread_run)
+            // A thread whose socket a later Run has replaced ends here too.
+            while (this.thread_run && socket == this.socket)
             {
                 try
                 {
                     Byte[] data = new Byte[1024];
                     EndPoint remote = new IPEndPoint(IPAddress.Any, 0);
                     // Datagrams longer than 1024 bytes throw here and are only logged.
-                    int dataLen = this.socket.ReceiveFrom(data, ref remote);
+                    int dataLen = socket.ReceiveFrom(data, ref remote);
 
                     string message = Encoding.ASCII.GetString(data, 0, dataLen);
                     // Payload is "IP,MAC"; without a comma the index below throws and the message
@@ -108,6 +108,7 @@ namespace MinerMonitorApp
                     STUCommonLib.Log.getInstance(null, "log").write(e.ToString(), "all");
                 }
             }
+            socket.Close();
         }
         private bool islegal(MinerIP minerIP)
         {
