@@ -381,7 +381,7 @@ namespace MinerMonitorApp
                         //保存至固件列表中
                         lock (firmwareLock)
                         {
-                            // a Get during the upload may have read the list anew
+                            // A Get during the upload may have read the list anew.
                             firmjson = firmwareJson;
                             if (!firmjson.list.Exists(x => x.filename == filename))
                             {
