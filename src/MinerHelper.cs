@@ -80,12 +80,12 @@ namespace MinerMonitorApp
                 if (pool_recvStr.Equals(""))
                     throw new Exception("StuMonitorLog is rebooting");
 
-                Regex pool_regecx0 = new Regex("\"POOL\":0,\"URL\":\"(.*?)\",.*?\"User\":\"(.*?)\"");
-                Regex pool_regecx1 = new Regex("\"POOL\":1,\"URL\":\"(.*?)\",.*?\"User\":\"(.*?)\"");
-                Regex pool_regecx2 = new Regex("\"POOL\":2,\"URL\":\"(.*?)\",.*?\"User\":\"(.*?)\"");
-                Match pool_match0 = pool_regecx0.Match(pool_recvStr);
-                Match pool_match1 = pool_regecx1.Match(pool_recvStr);
-                Match pool_match2 = pool_regecx2.Match(pool_recvStr);
+                Regex pool_regex0 = new Regex("\"POOL\":0,\"URL\":\"(.*?)\",.*?\"User\":\"(.*?)\"");
+                Regex pool_regex1 = new Regex("\"POOL\":1,\"URL\":\"(.*?)\",.*?\"User\":\"(.*?)\"");
+                Regex pool_regex2 = new Regex("\"POOL\":2,\"URL\":\"(.*?)\",.*?\"User\":\"(.*?)\"");
+                Match pool_match0 = pool_regex0.Match(pool_recvStr);
+                Match pool_match1 = pool_regex1.Match(pool_recvStr);
+                Match pool_match2 = pool_regex2.Match(pool_recvStr);
 
                 #region worker
 
@@ -115,7 +115,7 @@ namespace MinerMonitorApp
                 retMiner = new MinerStatus();
                 MinerSystemInfo system_info = null;
                 string pool_recvStr = "";
-                string ver_recvStr = "";
+                string summary_recvStr = "";
                 string status_recvStr = "";
                 string devs_recvStr = "";
                 string ip = miner.IP;
@@ -152,14 +152,14 @@ namespace MinerMonitorApp
                     #region miner
                     pool_recvStr = send_cgminer_command(ip, "{\"command\":\"pools\"}");
                     status_recvStr = send_cgminer_command(ip, "{\"command\":\"stats\"}");
-                    ver_recvStr = send_cgminer_command(ip, "{\"command\":\"summary\"}");
+                    summary_recvStr = send_cgminer_command(ip, "{\"command\":\"summary\"}");
                     devs_recvStr = send_cgminer_command(ip, "{\"command\":\"devs\"}");
                     // An "Error" from any of the four commands marks the miner Failed. If system
                     // info was parsed, the status is then lowered to Lost and the identity fields
                     // are filled from system info, so the miner still shows a MAC, type and
                     // version.
                     if (pool_recvStr.Equals("Error") ||
-                        ver_recvStr.Equals("Error") ||
+                        summary_recvStr.Equals("Error") ||
                         status_recvStr.Equals("Error") ||
                         devs_recvStr.Equals("Error"))
                     {
@@ -188,7 +188,7 @@ namespace MinerMonitorApp
                     // Empty replies mean the socket closed without data. Throwing sends control to
                     // the catch block, which marks the miner Failed and logs it.
                     if (pool_recvStr.Equals("") ||
-                       ver_recvStr.Equals("") ||
+                       summary_recvStr.Equals("") ||
                        status_recvStr.Equals("") ||
                        devs_recvStr.Equals(""))
                         throw new Exception("recvStr is null");
@@ -214,10 +214,10 @@ namespace MinerMonitorApp
 
                     JObject job = JsonConvert.DeserializeObject<JObject>(devs_recvStr);
                     #region Hashrate
-                    Match hashrate5S_Match = new Regex("\"MHS 15m\":(.*?),").Match(ver_recvStr);
-                    Match hashrateAvg_Match = new Regex("\"MHS av\":(.*?),").Match(ver_recvStr);
-                    Match coinType_Match = new Regex("\"Miner type\":(.*?),").Match(ver_recvStr);
-                    Match hw_math = new Regex("\"Device Hardware%\":(.*?),").Match(ver_recvStr);
+                    Match hashrate5S_Match = new Regex("\"MHS 15m\":(.*?),").Match(summary_recvStr);
+                    Match hashrateAvg_Match = new Regex("\"MHS av\":(.*?),").Match(summary_recvStr);
+                    Match coinType_Match = new Regex("\"Miner type\":(.*?),").Match(summary_recvStr);
+                    Match hw_match = new Regex("\"Device Hardware%\":(.*?),").Match(summary_recvStr);
                     string build_time = minerVersionMatch.Groups[1].ToString();
                     string dateStr = string.Empty;
 
@@ -290,8 +290,8 @@ namespace MinerMonitorApp
                             // Convert.ToDecimal throws on text that is not a number. That
                             // exception reaches the outer catch, and the whole miner is marked
                             // Failed.
-                            decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S_A), out unit);
-                            miner.Hashrate5S_A_Unit = calc_value_string + unit + "H/s";
+                            decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S_A), out unit);
+                            miner.Hashrate5S_A_Unit = calc_value + unit + "H/s";
                         }
                         miner.Freq = job["DEVS"][asc]["Frequency"].ToString();
                         miner.TempNum = "1";
@@ -305,8 +305,8 @@ namespace MinerMonitorApp
                             miner.Hashrate5S_B_Unit = Const.Miner_Unknown;
                         else
                         {
-                            decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S_B), out unit);
-                            miner.Hashrate5S_B_Unit = calc_value_string + unit + "H/s";
+                            decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S_B), out unit);
+                            miner.Hashrate5S_B_Unit = calc_value + unit + "H/s";
                         }
                         miner.Freq2 = job["DEVS"][asc]["Frequency"].ToString();
                         miner.TempNum = "2";
@@ -320,8 +320,8 @@ namespace MinerMonitorApp
                             miner.Hashrate5S_C_Unit = Const.Miner_Unknown;
                         else
                         {
-                            decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S_C), out unit);
-                            miner.Hashrate5S_C_Unit = calc_value_string + unit + "H/s";
+                            decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S_C), out unit);
+                            miner.Hashrate5S_C_Unit = calc_value + unit + "H/s";
                         }
 
                         miner.Freq3 = job["DEVS"][asc]["Frequency"].ToString();
@@ -334,8 +334,8 @@ namespace MinerMonitorApp
                     if (!miner.Hashrate5S.Equals(""))
                     {
                         unit = "";
-                        decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S), out unit);
-                        miner.Hashrate5SUnit = calc_value_string + unit + "H/s";
+                        decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S), out unit);
+                        miner.Hashrate5SUnit = calc_value + unit + "H/s";
                     }
                     else
                         miner.Hashrate5SUnit = Const.Miner_Unknown;
@@ -344,8 +344,8 @@ namespace MinerMonitorApp
                     if (!miner.HashrateAvg.Equals(""))
                     {
                         unit = "";
-                        decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.HashrateAvg), out unit);
-                        miner.HashrateAvgUnit = calc_value_string + unit + "H/s";
+                        decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.HashrateAvg), out unit);
+                        miner.HashrateAvgUnit = calc_value + unit + "H/s";
                     }
                     else
                         miner.HashrateAvgUnit = Const.Miner_Unknown;
@@ -354,9 +354,9 @@ namespace MinerMonitorApp
                     if (miner.MinerCoinType.Equals(""))
                         miner.MinerCoinType = Const.Miner_Unknown;
 
-                    Match fan_Num = new Regex("\"Fan Num\":(.*?),").Match(ver_recvStr);
-                    Match fanSpeed_Match = new Regex("\"Fan1\":(.*?),").Match(ver_recvStr);
-                    Match fanSpeed2_Match = new Regex("\"Fan2\":(.*?),").Match(ver_recvStr);
+                    Match fan_Num = new Regex("\"Fan Num\":(.*?),").Match(summary_recvStr);
+                    Match fanSpeed_Match = new Regex("\"Fan1\":(.*?),").Match(summary_recvStr);
+                    Match fanSpeed2_Match = new Regex("\"Fan2\":(.*?),").Match(summary_recvStr);
                     if (!fan_Num.Groups[1].ToString().Equals(""))
                         miner.FanNum = fan_Num.Groups[1].ToString().Replace("\"", "");
                     else
@@ -373,8 +373,8 @@ namespace MinerMonitorApp
                         miner.FanSpeed2 = Const.Miner_Unknown;
 
                     #region HW
-                    if (!hw_math.Groups[1].ToString().Equals(""))
-                        miner.HW = hw_math.Groups[1].ToString();
+                    if (!hw_match.Groups[1].ToString().Equals(""))
+                        miner.HW = hw_match.Groups[1].ToString();
                     else
                         miner.HW = Const.Miner_Unknown;
                     #endregion
@@ -450,7 +450,7 @@ namespace MinerMonitorApp
             {
                 retMiner = new MinerStatus();
                 string ip = miner.IP;
-                string status_recvStr = "";
+                string summary_recvStr = "";
                 NetworkCredential nc = new NetworkCredential(Const.Miner_User, Const.Miner_Password);
                 retMiner.IP = ip;
                 try
@@ -465,28 +465,28 @@ namespace MinerMonitorApp
                         retMiner.Status = Const.Miner_Status_Lost;
                         return retMiner;
                     }
-                    status_recvStr = send_cgminer_command(ip, "{\"command\":\"summary\"}");
-                    if (status_recvStr.Equals("") || status_recvStr.Equals("Error"))
+                    summary_recvStr = send_cgminer_command(ip, "{\"command\":\"summary\"}");
+                    if (summary_recvStr.Equals("") || summary_recvStr.Equals("Error"))
                     {
                         retMiner.Status = Const.Miner_Status_Failed;
                         return retMiner;
                     }
-                    Match hashrate5S_Match = new Regex("\"MHS 15m\":(.*?),").Match(status_recvStr);
-                    Match hashrateAvg_Match = new Regex("\"MHS av\":(.*?),").Match(status_recvStr);
+                    Match hashrate5S_Match = new Regex("\"MHS 15m\":(.*?),").Match(summary_recvStr);
+                    Match hashrateAvg_Match = new Regex("\"MHS av\":(.*?),").Match(summary_recvStr);
                     string unit = "";
                     retMiner.Hashrate5S = hashrate5S_Match.Groups[1].ToString().Replace("\"", "");
                     if (!retMiner.Hashrate5S.Equals(""))
                     {
-                        decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(retMiner.Hashrate5S), out unit);
-                        retMiner.Hashrate5SUnit = calc_value_string + unit + "H/s";
+                        decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(retMiner.Hashrate5S), out unit);
+                        retMiner.Hashrate5SUnit = calc_value + unit + "H/s";
                     }
                     else
                         retMiner.Hashrate5SUnit = Const.Miner_Unknown;
                     retMiner.HashrateAvg = hashrateAvg_Match.Groups[1].ToString().Replace("\"", "");
                     if (!retMiner.HashrateAvg.Equals(""))
                     {
-                        decimal calc_value_string = ValueCheckHelper.CalcUnit(Convert.ToDecimal(retMiner.HashrateAvg), out unit);
-                        retMiner.HashrateAvgUnit = calc_value_string + unit + "H/s";
+                        decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(retMiner.HashrateAvg), out unit);
+                        retMiner.HashrateAvgUnit = calc_value + unit + "H/s";
                     }
                     retMiner.Status = Const.Miner_Status_Success;
 
@@ -732,7 +732,7 @@ namespace MinerMonitorApp
             #region private data
             string user = Const.Miner_User;
             string pwd = Const.Miner_Password;
-            string retBool = "";
+            string retStr = "";
             DateTime dt1 = DateTime.Now;
             #endregion
             try
@@ -742,7 +742,7 @@ namespace MinerMonitorApp
 
                 // Switching to DHCP clears the static address fields and resets the hostname to
                 // stuMiner.
-                retBool = HttpRequestHelper.postJsonNoResponse("http://" + minerip + "/cgi-bin/set_network_conf.cgi",
+                retStr = HttpRequestHelper.postJsonNoResponse("http://" + minerip + "/cgi-bin/set_network_conf.cgi",
                     new
                     Dictionary<string, string>{
                         {"_stu_conf_nettype","DHCP"},
@@ -762,7 +762,7 @@ namespace MinerMonitorApp
                 Log.getInstance().write(string.Format("StuMonitorLog {0} set network dhcp failed,"
                     + ex.Message, minerip), "all");
             }
-            return retBool;
+            return retStr;
 
         }
 
@@ -1251,7 +1251,7 @@ namespace MinerMonitorApp
             return ret;
         }
 
-        private static bool TestNetConnectity(string strIP)
+        private static bool TestNetConnectivity(string strIP)
         {
             bool bResult;
             try
@@ -1341,7 +1341,7 @@ namespace MinerMonitorApp
             bool bResult;
             for (int i = 0; i < iTestTimes - 1; i++)
             {
-                if (!TestNetConnectity(strIP))
+                if (!TestNetConnectivity(strIP))
                 {
                     Thread.Sleep(WaitSecond * 100);
                 }
@@ -1351,7 +1351,7 @@ namespace MinerMonitorApp
                     return bResult;
                 }
             }
-            bResult = TestNetConnectity(strIP);
+            bResult = TestNetConnectivity(strIP);
             return bResult;
         }
     }
