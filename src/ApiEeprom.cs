@@ -17,7 +17,7 @@ namespace MinerMonitorApp
         [HttpGet]
         public HttpResponseMessage Get(string ip)
         {
-            return HttpResponseJsonHelp.TransJSON(MinerHelper.cgminer_api_get_eeproninfo(ip));
+            return HttpResponseJsonHelp.TransJSON(MinerHelper.cgminer_api_get_eeprominfo(ip));
         }
 
         /// <summary>
@@ -30,7 +30,7 @@ namespace MinerMonitorApp
         public string Post(string ip, [FromBody]object obj)
         {
             var _post = JsonConvert.DeserializeObject<EepromController_PostJson>(obj.ToString());
-            return MinerHelper.cgminer_api_set_eeproninfo(ip, _post);
+            return MinerHelper.cgminer_api_set_eeprominfo(ip, _post);
         }
     }
 

@@ -916,7 +916,7 @@ namespace MinerMonitorApp
             return -1;
         }
 
-        public static EepromInfo cgminer_api_get_eeproninfo(string ip)
+        public static EepromInfo cgminer_api_get_eeprominfo(string ip)
         {
             EepromInfo retEprom = null;
             NetworkCredential nc = new NetworkCredential(Const.Miner_User, Const.Miner_Password);
@@ -943,14 +943,14 @@ namespace MinerMonitorApp
                 if (retEprom == null)
                     retEprom = new EepromInfo();
                 retEprom.Status = Const.Miner_Status_Failed;
-                Log.getInstance().write("cgminer_api_get_eeproninfo Error : " + ip, "all");
+                Log.getInstance().write("cgminer_api_get_eeprominfo Error : " + ip, "all");
                 Log.getInstance().write(ex.Message, "all");
 
             }
             return retEprom;
         }
 
-        public static EepromInfo cgminer_api_get_eeproninfo_testing(string ip)
+        public static EepromInfo cgminer_api_get_eeprominfo_testing(string ip)
         {
             EepromInfo retEprom = null;
             NetworkCredential nc = new NetworkCredential(Const.Miner_User, Const.Miner_Password);
@@ -981,12 +981,12 @@ namespace MinerMonitorApp
                 if (retEprom == null)
                     retEprom = new EepromInfo();
                 retEprom.Status = Const.Miner_Status_Failed;
-                Log.getInstance().write("cgminer_api_get_eeproninfo_testing Error : " + ip, "all");
+                Log.getInstance().write("cgminer_api_get_eeprominfo_testing Error : " + ip, "all");
                 Log.getInstance().write(ex.Message, "all");
             }
             return retEprom;
         }
-        public static string cgminer_api_get_eepron_old2p(string ip)
+        public static string cgminer_api_get_eeprom_old2p(string ip)
         {
             string retData = "";
             NetworkCredential nc = new NetworkCredential(Const.Miner_User, Const.Miner_Password);
@@ -1000,13 +1000,13 @@ namespace MinerMonitorApp
             }
             catch (Exception ex)
             {
-                Log.getInstance().write("cgminer_api_get_eepron_old2p Error : " + ip, "all");
+                Log.getInstance().write("cgminer_api_get_eeprom_old2p Error : " + ip, "all");
                 Log.getInstance().write(ex.Message, "all");
 
             }
             return retData;
         }
-        public static string cgminer_api_set_eeproninfo(string ip, EepromController_PostJson eeprom)
+        public static string cgminer_api_set_eeprominfo(string ip, EepromController_PostJson eeprom)
         {
             #region private data
 
@@ -1044,7 +1044,7 @@ namespace MinerMonitorApp
             catch (Exception)
             {
                 szFromData = Const.Miner_Status_Failed;
-                Log.getInstance().write("cgminer_api_set_eeproninfo Error : " + ip, "all");
+                Log.getInstance().write("cgminer_api_set_eeprominfo Error : " + ip, "all");
 
             }
             return szFromData;
