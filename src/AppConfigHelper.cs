@@ -33,7 +33,7 @@ namespace MinerMonitorApp
             ConfigurationManager.RefreshSection("appSettings");
         }
 
-        public static void UpdateSettingsFormFile(string fileExe, string newKey, string newValue)
+        public static void UpdateSettingsInFile(string fileExe, string newKey, string newValue)
         {
             bool exist = false;
             Configuration config = ConfigurationManager.OpenExeConfiguration(fileExe);

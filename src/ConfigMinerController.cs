@@ -90,11 +90,11 @@ namespace MinerMonitorApp
             return getpool;
         }
 
-        private string set_worker(string info,string poolsuffx, string ip ,string defVal)
+        private string set_worker(string info,string poolsuffix, string ip ,string defVal)
         {
 
-            if (poolsuffx.Equals("none")) return info;
-            else if (poolsuffx.Equals("ip"))
+            if (poolsuffix.Equals("none")) return info;
+            else if (poolsuffix.Equals("ip"))
             {
                 string[] ips = ip.Split('.');
                 if (ips.Length > 2)

@@ -135,10 +135,10 @@ namespace MinerMonitorApp
         /// <summary>
         /// 解压并显示进度
         /// </summary>
-        /// <param name="zipReadingString"></param>
+        /// <param name="zipReadingStream"></param>
         /// <param name="destinationDirectoryName"></param>
         /// <returns></returns>
-        private async Task ExtractProgress(Stream zipReadingString, string destinationDirectoryName)
+        private async Task ExtractProgress(Stream zipReadingStream, string destinationDirectoryName)
         {
             string basePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, destinationDirectoryName);
             if (Directory.Exists(basePath))
@@ -150,7 +150,7 @@ namespace MinerMonitorApp
                 ? destinationDirectoryFullPath
                 : destinationDirectoryFullPath + Path.DirectorySeparatorChar;
 
-            using (ZipArchive archive = new ZipArchive(zipReadingString))
+            using (ZipArchive archive = new ZipArchive(zipReadingStream))
             {
                 int totalProgress = archive.Entries.Count;
                 int count = 0;

@@ -55,9 +55,9 @@ namespace MinerMonitorApp
             try
             {
                 Ping pingSender = new Ping();
-                PingReply respanse = pingSender.Send(strIP, 1000);
+                PingReply response = pingSender.Send(strIP, 1000);
                 pingSender.Dispose();
-                return respanse.Status == IPStatus.Success;
+                return response.Status == IPStatus.Success;
             }
             catch
             {

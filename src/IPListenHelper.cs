@@ -90,9 +90,9 @@ namespace MinerMonitorApp
                     MinerIP obj = new MinerIP() { IP = IP, Mac = MAC, Selected = true };
                     if (islegal(obj))
                     {
-                        // isRepeat returns true only when no listed entry has the same IP, so
+                        // isNotRepeat returns true only when no listed entry has the same IP, so
                         // entries are unique by IP and a new MAC for a known IP is not stored.
-                        if (isRepeat(obj))
+                        if (isNotRepeat(obj))
                         {
                             this.miner_list.Add(obj);
                         }
@@ -112,18 +112,16 @@ namespace MinerMonitorApp
         }
         private bool islegal(MinerIP minerIP)
         {
-            bool reslut;
             String pattern_ip = @"^(([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])\.){3}([0-9]|[1-9][0-9]|1[0-9]{2}|2[0-4][0-9]|25[0-5])$";
             // Six hex pairs separated by '/', whitespace, ':' or '-', e.g. "AA:BB:CC:DD:EE:FF";
             // mixed separators also match.
             String pattern_mac = @"^([0-9a-fA-F]{2})(([/\s:-][0-9a-fA-F]{2}){5})$";
             Regex check_ip = new Regex(pattern_ip);
             Regex check_mac = new Regex(pattern_mac);
-            reslut = check_ip.IsMatch(minerIP.IP) && check_mac.IsMatch(minerIP.Mac);
-            return reslut;
+            return check_ip.IsMatch(minerIP.IP) && check_mac.IsMatch(minerIP.Mac);
         }
 
-        private bool isRepeat(MinerIP minerIP)
+        private bool isNotRepeat(MinerIP minerIP)
         {
             foreach (MinerIP obj in miner_list)
             {

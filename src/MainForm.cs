@@ -83,7 +83,7 @@ namespace MinerMonitorApp
             string exetool_path = Path.Combine(Application.StartupPath, "MinerMonitorUpdate.exe");
             string customerUse = "false";
             if(appView.Equals("indexDevApp"))customerUse = "studev_admin";
-            AppConfigHelper.UpdateSettingsFormFile(exetool_path, "customerUse", customerUse);
+            AppConfigHelper.UpdateSettingsInFile(exetool_path, "customerUse", customerUse);
             if (File.Exists(exetool_path))
             {
                 Process.Start(exetool_path);
