@@ -38,17 +38,17 @@ namespace MinerMonitorApp
                 if (pool != null)
                 {
 
-                    jobj["pools"][0]["url"] = pool.Pool1.ToString().Trim(' ');
+                    jobj["pools"][0]["url"] = pool.Pool1.Trim(' ');
                     jobj["pools"][0]["user"] = set_worker(pool.Worker1.Trim(' '), post_json.p1suff, minerStatus.IP, jobj["pools"][0]["user"].ToString());
-                    jobj["pools"][0]["pass"] = pool.Pwd1.ToString().Trim(' ');
+                    jobj["pools"][0]["pass"] = pool.Pwd1.Trim(' ');
 
-                    jobj["pools"][1]["url"] = pool.Pool2.ToString().Trim(' ');
+                    jobj["pools"][1]["url"] = pool.Pool2.Trim(' ');
                     jobj["pools"][1]["user"] = set_worker(pool.Worker2.Trim(' '), post_json.p2suff, minerStatus.IP, jobj["pools"][1]["user"].ToString());
-                    jobj["pools"][1]["pass"] = pool.Pwd2.ToString().Trim(' ');
+                    jobj["pools"][1]["pass"] = pool.Pwd2.Trim(' ');
 
-                    jobj["pools"][2]["url"] = pool.Pool3.ToString().Trim(' ');
+                    jobj["pools"][2]["url"] = pool.Pool3.Trim(' ');
                     jobj["pools"][2]["user"] = set_worker(pool.Worker3.Trim(' '), post_json.p3suff, minerStatus.IP, jobj["pools"][2]["user"].ToString());
-                    jobj["pools"][2]["pass"] = pool.Pwd3.ToString().Trim(' ');
+                    jobj["pools"][2]["pass"] = pool.Pwd3.Trim(' ');
 
                     MinerStatus newMinerStatus = MinerHelper.cgminer_api_config_miner(ref minerStatus, jobj, poolcoin);
 

@@ -110,10 +110,10 @@ namespace MinerMonitorApp
                         while ((length = await stream.ReadAsync(buffer, 0, buffer.Length)) != 0)
                         {
                             readLength += length;
-                            percent = float.Parse((readLength / (double?)totalLength * 100 ?? 0).ToString());
+                            percent = (float)(readLength / (double?)totalLength * 100 ?? 0);
                             fileStream.Write(buffer, 0, length);
 
-                            label2.Text = Math.Round((double)percent, 2).ToString() + " %";
+                            label2.Text = Math.Round(percent, 2).ToString() + " %";
                             progressBar1.Value = (int)percent;
                             Application.DoEvents();
                         }

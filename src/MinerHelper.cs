@@ -221,7 +221,7 @@ namespace MinerMonitorApp
                     string build_time = minerVersionMatch.Groups[1].ToString();
                     string dateStr = string.Empty;
 
-                    dateStr = check_version(build_time.ToString().TrimStart().TrimEnd(), dateStr);
+                    dateStr = check_version(build_time.TrimStart().TrimEnd(), dateStr);
 
                     #endregion
 
@@ -542,7 +542,7 @@ namespace MinerMonitorApp
                 #region version
                 string build_time = minerVersionMatch.Groups[1].ToString();
                 string dateStr = string.Empty;
-                dateStr = static_check_version(build_time.ToString().TrimStart().TrimEnd(), dateStr);
+                dateStr = static_check_version(build_time.TrimStart().TrimEnd(), dateStr);
                 if (!dateStr.Equals(""))
                     miner.Version = dateStr;
                 else
