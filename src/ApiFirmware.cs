@@ -352,7 +352,6 @@ namespace MinerMonitorApp
             if (!Request.Content.IsMimeMultipartContent("form-data"))
                 throw new HttpResponseException(HttpStatusCode.UnsupportedMediaType);
             MultipartMemoryStreamProvider provider = new MultipartMemoryStreamProvider();
-            var firmjson = firmwareJson; //FirmwareListConfig
             try
             {
                 await Request.Content.ReadAsMultipartAsync(provider);
@@ -381,17 +380,14 @@ namespace MinerMonitorApp
                         //保存至固件列表中
                         lock (firmwareLock)
                         {
-                            // A Get during the upload may have read the list anew.
-                            firmjson = firmwareJson;
-                            if (!firmjson.list.Exists(x => x.filename == filename))
+                            if (!firmwareJson.list.Exists(x => x.filename == filename))
                             {
-                                firmjson.list.Add(new FirmwareFieldConfig()
+                                firmwareJson.list.Add(new FirmwareFieldConfig()
                                 {
                                     filename = filename,
                                     type = _type[1]
                                 });
-                                JsonHelper.WriteJson(firmFullname, firmjson);
-                                firmwareJson = firmjson;
+                                JsonHelper.WriteJson(firmFullname, firmwareJson);
                             }
                         }
 
@@ -416,13 +412,11 @@ namespace MinerMonitorApp
         {
             lock (firmwareLock)
             {
-                var firmjson = firmwareJson; //FirmwareListConfig
-                var field = firmjson.list.SingleOrDefault(x => x.filename == name);
+                var field = firmwareJson.list.SingleOrDefault(x => x.filename == name);
                 if (field != null)
                 {
-                    firmjson.list.Remove(field);
-                    JsonHelper.WriteJson(firmFullname, firmjson);
-                    firmwareJson = firmjson;
+                    firmwareJson.list.Remove(field);
+                    JsonHelper.WriteJson(firmFullname, firmwareJson);
 
                     return "success";
                 }

@@ -86,8 +86,7 @@ namespace MinerMonitorApp
                 };
                 pool_list.Add(p);
             }
-            var getpool = pool_list.SingleOrDefault(p => p.Coin == coin);
-            return getpool;
+            return pool_list.SingleOrDefault(p => p.Coin == coin);
         }
 
         private string set_worker(string info,string poolsuffix, string ip ,string defVal)

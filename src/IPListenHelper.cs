@@ -99,7 +99,7 @@ namespace MinerMonitorApp
                         // The reply echoes the MAC to the sender, and the callback fires even for
                         // devices already listed.
                         data = Encoding.ASCII.GetBytes(MAC);
-                        int len = socket.SendTo(data, data.Length, SocketFlags.None, remote);
+                        socket.SendTo(data, data.Length, SocketFlags.None, remote);
                         this.callbackFunc.Invoke(IP, MAC);
                     }
                 }

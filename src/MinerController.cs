@@ -12,8 +12,7 @@ namespace MinerMonitorApp
         private static MinerHelper minerHelp;
         static MinerController()
         {
-            minerHelp = null;
-            if (minerHelp == null) minerHelp = new MinerHelper();
+            minerHelp = new MinerHelper();
         }
 
         [HttpGet]

@@ -112,7 +112,6 @@ namespace MinerMonitorApp
             MinerStatus retMiner = null;
             if (!isStop)
             {
-                retMiner = new MinerStatus();
                 MinerSystemInfo system_info = null;
                 string pool_recvStr = "";
                 string summary_recvStr = "";
@@ -333,7 +332,6 @@ namespace MinerMonitorApp
                     miner.Hashrate5S = hashrate5S_Match.Groups[1].ToString().Replace("\"", "");
                     if (!miner.Hashrate5S.Equals(""))
                     {
-                        unit = "";
                         decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.Hashrate5S), out unit);
                         miner.Hashrate5SUnit = calc_value + unit + "H/s";
                     }
@@ -343,7 +341,6 @@ namespace MinerMonitorApp
                     miner.HashrateAvg = hashrateAvg_Match.Groups[1].ToString().Replace("\"", "");
                     if (!miner.HashrateAvg.Equals(""))
                     {
-                        unit = "";
                         decimal calc_value = ValueCheckHelper.CalcUnit(Convert.ToDecimal(miner.HashrateAvg), out unit);
                         miner.HashrateAvgUnit = calc_value + unit + "H/s";
                     }
@@ -461,7 +458,6 @@ namespace MinerMonitorApp
                     // is tried.
                     if (httpRecvS.Length <= 0 || httpRecvS.Equals("timeout"))
                     {
-                        retMiner.Status = "";
                         retMiner.Status = Const.Miner_Status_Lost;
                         return retMiner;
                     }
@@ -665,7 +661,6 @@ namespace MinerMonitorApp
                     miner.Status = Const.Miner_Status_Success;
                 else
                     miner.Status = Const.Miner_Status_Failed;
-                retMiner = miner;
             }
             catch (Exception ex)
             {
@@ -705,7 +700,6 @@ namespace MinerMonitorApp
             string user = Const.Miner_User;
             string pwd = Const.Miner_Password;
             string szFromData = "";
-            DateTime dt1 = DateTime.Now;
 
             #endregion
             try
@@ -733,7 +727,6 @@ namespace MinerMonitorApp
             string user = Const.Miner_User;
             string pwd = Const.Miner_Password;
             string retStr = "";
-            DateTime dt1 = DateTime.Now;
             #endregion
             try
             {
@@ -1013,7 +1006,6 @@ namespace MinerMonitorApp
             string user = Const.Miner_User;
             string pwd = Const.Miner_Password;
             string szFromData = string.Empty;
-            DateTime dt1 = DateTime.Now;
             #endregion
 
             ServicePointManager.Expect100Continue = false;
@@ -1182,7 +1174,6 @@ namespace MinerMonitorApp
         public static string getRemoteMac(string ip)
         {
             string mac = "";
-            int result = 0;
             try
             {
                 //成功返回0
@@ -1193,7 +1184,7 @@ namespace MinerMonitorApp
 
                 // A nonzero result means ARP failed. macAddr then stays 0 and the method returns
                 // "00:00:00:00:00:00", which the caller treats the same as an empty MAC.
-                result = SendARP(intAddr, 0, ref macAddr, ref len);
+                SendARP(intAddr, 0, ref macAddr, ref len);
 
                 // SendARP fills the low six bytes of macAddr in wire order, and on a little-endian
                 // host the first MAC byte ends up least significant. Padding to 12 hex digits
@@ -1212,7 +1203,7 @@ namespace MinerMonitorApp
 
                 return mac;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 return "";
             }
@@ -1321,9 +1312,8 @@ namespace MinerMonitorApp
                 }
                 socket.Close();
             }
-            catch (Exception e)
+            catch (Exception)
             {
-                recvStr = "";
                 socket?.Close();
                 return "Error";
             }
@@ -1338,7 +1328,6 @@ namespace MinerMonitorApp
         /// </summary>
         public static bool TestNetConnected(string strIP, int WaitSecond, int iTestTimes)
         {
-            bool bResult;
             for (int i = 0; i < iTestTimes - 1; i++)
             {
                 if (!TestNetConnectivity(strIP))
@@ -1347,12 +1336,10 @@ namespace MinerMonitorApp
                 }
                 else
                 {
-                    bResult = true;
-                    return bResult;
+                    return true;
                 }
             }
-            bResult = TestNetConnectivity(strIP);
-            return bResult;
+            return TestNetConnectivity(strIP);
         }
     }
 }

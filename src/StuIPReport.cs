@@ -23,7 +23,6 @@ namespace MinerMonitorApp
                 }
                 return _instance;
             }
-            private set { }
         }
 
         private StuIPReport()
