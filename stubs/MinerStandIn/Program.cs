@@ -45,7 +45,7 @@ namespace MinerStandIn
                     continue;
                 }
                 var miner = new Miner(pair[0], pair[1], account[0], account[1]);
-                Serve("http://" + pair[0] + ":80/", AuthenticationSchemes.Basic, miner.Answer);
+                Serve("http://" + pair[0] + ":80/", AuthenticationSchemes.Anonymous, miner.Answer);
                 var listener = new TcpListener(IPAddress.Parse(pair[0]), 4028);
                 listener.Start();
                 Loop(() => miner.Command(listener.AcceptTcpClient()));
@@ -167,8 +167,9 @@ namespace MinerStandIn
 
         public string Answer(HttpListenerContext context)
         {
-            var identity = context.User?.Identity as HttpListenerBasicIdentity;
-            if (identity == null || identity.Name != user || identity.Password != password)
+            // The login is checked here, not by the listener: Mono's listener answering a request with
+            // no login itself can leave the waiting GetContext without its wake-up.
+            if (context.Request.Headers["Authorization"] != "Basic " + Convert.ToBase64String(Encoding.UTF8.GetBytes(user + ":" + password)))
             {
                 context.Response.StatusCode = 401;
                 context.Response.AddHeader("WWW-Authenticate", "Basic realm=\"miner\"");

@@ -41,6 +41,8 @@ public class ProgramFixture : IDisposable
         Program = Process.Start(start);
         for (int i = 0; i < 60 && Window(waitForWindow ?? "BelbeVik-Monitor") == null; i++)
             Thread.Sleep(500);
+        // Under Mono a window is found before it takes input: a click made at once is lost.
+        Thread.Sleep(2000);
     }
 
     public static string CopyOutput()
